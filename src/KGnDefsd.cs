@@ -598,7 +598,15 @@ namespace KGnDefsdBD
 				}
 				else
 				{
-					((IClientChannel)com).Close();
+					try
+					{
+						((IClientChannel)com).Close();
+					}
+					catch (CommunicationException)
+					{
+						// A dropped session can leave the channel Opened; Close then fails, so it is aborted too.
+						((IClientChannel)com).Abort();
+					}
 				}
 
 			}
