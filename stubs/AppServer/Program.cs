@@ -20,7 +20,6 @@ namespace AppServer
 	{
 		/// <summary>Providers: named lists of text rows, seen by all sessions.</summary>
 		private static readonly Dictionary<string, List<string>> proveedores = new Dictionary<string, List<string>>();
-		private static readonly List<string> salidas = new List<string>();
 		private string usuario;
 		private string empresa = "";
 
@@ -101,14 +100,11 @@ namespace AppServer
 
 		public void ActualizarSalidas(string pStCodProg)
 		{
+			// The line written for the call is the record of the program's exit.
 			Atender("ActualizarSalidas " + pStCodProg);
 			if (string.IsNullOrEmpty(pStCodProg))
 			{
 				throw new FaultException("Código de programa vacío");
-			}
-			lock (salidas)
-			{
-				salidas.Add(pStCodProg);
 			}
 		}
 
@@ -121,7 +117,7 @@ namespace AppServer
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
 			Atender("AS_ApplyUpdates " + ProviderName);
-			string texto = Delta as byte[] != null ? Encoding.UTF8.GetString((byte[])Delta) : Convert.ToString(Delta);
+			string texto = Delta is byte[] bytes ? Encoding.UTF8.GetString(bytes) : Convert.ToString(Delta);
 			string[] filas = texto.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 			if (filas.Length == 0)
 			{
