@@ -37,8 +37,8 @@ namespace KGnDefsdBD
 
 		#region METODOS APP SERVER
 		/// <summary>
-		/// The reply is resent after one reconnect on communication or timeout errors. If the retry
-		/// fails too, that exception escapes uncaught and not as a COMException.
+		/// The delta is resent after one reconnect on communication errors. If the retry fails too,
+		/// that exception escapes uncaught and not as a COMException. A timeout is not resent.
 		/// </summary>
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
@@ -70,15 +70,10 @@ namespace KGnDefsdBD
 				}
 				return retorno;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException e)
 			{
-				InicializaServer();
-				object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if (retorno == null)
-				{
-					return DBNull.Value;
-				}
-				return retorno;
+				// The server may have applied the delta before the reply was lost, so it is not resent.
+				throw new COMException(e.GetType().FullName + Message);
 			}
 			catch (Exception e)
 			{
@@ -557,19 +552,10 @@ namespace KGnDefsdBD
 
 				return pinResponse2;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException e)
 			{
-				InicializaServer();
-
-				Object[] pDataOUT3;
-				Object[] pDataIN3;
-
-				pDataIN3 = (Object[])pDataIN;
-
-				int pinResponse2 = com.EjecutarSQL(pDataIN3, out pDataOUT3, out pStError);
-				pDataOUT = pDataOUT3;
-
-				return pinResponse2;
+				// The server may have run the statement before the reply was lost, so it is not run again.
+				throw new COMException(e.GetType().FullName + "  " + Message);
 			}
 			catch (Exception e)
 			{

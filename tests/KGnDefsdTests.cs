@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KGnDefsdBD.Tests
@@ -89,7 +90,7 @@ namespace KGnDefsdBD.Tests
 		{
 			using KGnDefsd cliente = servidor.Conectar();
 			cliente.ActualizarSalidas("NOMINA");
-			Assert.True(SpinWait.SpinUntil(() => servidor.Escribio("ActualizarSalidas NOMINA"), 5000));
+			Assert.True(SpinWait.SpinUntil(() => servidor.Escribio("ActualizarSalidas NOMINA") > 0, 5000));
 		}
 
 		[Fact]
@@ -199,6 +200,25 @@ namespace KGnDefsdBD.Tests
 			COMException error = Assert.Throws<COMException>(() => cliente.Generic(new object[] { "a" }, out _));
 			Assert.Contains("El tiempo de inactividad ha sido superado", error.Message);
 			cliente.Dispose();
+		}
+
+		[Fact]
+		public async Task Tras_un_tiempo_agotado_no_se_repiten_las_escrituras()
+		{
+			using Servidor servidor = new Servidor();
+			Rele rele = new Rele(servidor.Puerto);
+			KGnDefsd escritor = servidor.Conectar(rele.Puerto);
+			KGnDefsd consultor = servidor.Conectar(rele.Puerto);
+			rele.Retener();
+
+			object propietario = null;
+			Task<COMException> escritura = Task.Run(() => Assert.Throws<COMException>(() => escritor.AS_ApplyUpdates("Una vez", "fila", -1, out _, ref propietario)));
+			COMException error = Assert.Throws<COMException>(() => consultor.EjecutarSQL(new object[] { "INSERT" }, out _, out _));
+			Assert.Contains("El tiempo de inactividad ha sido superado", error.Message);
+			Assert.Contains("El tiempo de inactividad ha sido superado", (await escritura).Message);
+			Assert.Equal(1, servidor.Escribio("EjecutarSQL"));
+			using KGnDefsd lector = servidor.Conectar();
+			Assert.Equal(1, lector.AS_GetParams("Una vez", ref propietario));
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -61,18 +62,18 @@ namespace KGnDefsdBD.Tests
 			Iniciar();
 		}
 
-		public bool Escribio(string linea)
+		public int Escribio(string linea)
 		{
 			lock (lineas)
 			{
-				return lineas.Contains(linea);
+				return lineas.Count(escrita => escrita == linea);
 			}
 		}
 
-		public KGnDefsd Conectar()
+		public KGnDefsd Conectar(string puerto = null)
 		{
 			KGnDefsd cliente = new KGnDefsd();
-			cliente.Set_Appserver("localhost", Puerto);
+			cliente.Set_Appserver("localhost", puerto ?? Puerto);
 			Assert.Equal(0, cliente.ProgramLogin(new object[] { "ana", "clave" }, out _, out _));
 			return cliente;
 		}
@@ -81,6 +82,51 @@ namespace KGnDefsdBD.Tests
 		{
 			proceso.Kill();
 			proceso.WaitForExit();
+		}
+	}
+
+	/// <summary>
+	/// Passes local connections on to a port. After Retener, what the server answers on the
+	/// connections opened until then is dropped: the server runs the call, the reply is lost.
+	/// </summary>
+	public sealed class Rele
+	{
+		public readonly string Puerto;
+		private int generacion;
+
+		public Rele(string destino)
+		{
+			TcpListener escucha = new TcpListener(IPAddress.Loopback, 0);
+			escucha.Start();
+			Puerto = ((IPEndPoint)escucha.LocalEndpoint).Port.ToString();
+			Task.Run(async () =>
+			{
+				while (true)
+				{
+					TcpClient cliente = await escucha.AcceptTcpClientAsync();
+					TcpClient servidor = new TcpClient("localhost", int.Parse(destino));
+					_ = cliente.GetStream().CopyToAsync(servidor.GetStream());
+					_ = Devolver(servidor.GetStream(), cliente.GetStream(), generacion);
+				}
+			});
+		}
+
+		public void Retener()
+		{
+			generacion++;
+		}
+
+		private async Task Devolver(Stream desde, Stream hacia, int suya)
+		{
+			byte[] bufer = new byte[4096];
+			int leidos;
+			while ((leidos = await desde.ReadAsync(bufer)) > 0)
+			{
+				if (suya == generacion)
+				{
+					await hacia.WriteAsync(bufer, 0, leidos);
+				}
+			}
 		}
 	}
 }

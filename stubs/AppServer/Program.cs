@@ -191,7 +191,8 @@ namespace AppServer
 
 	/// <summary>
 	/// Builds the fault message itself, as Mono's host needs, so that a FaultException reaches the
-	/// client with its text.
+	/// client with its text. The endpoints take messages sent to any address, so that a client can
+	/// also reach the host through a relay on another port.
 	/// </summary>
 	public class ManejadorErrores : IErrorHandler, IServiceBehavior
 	{
@@ -212,6 +213,10 @@ namespace AppServer
 			foreach (ChannelDispatcher despachador in serviceHostBase.ChannelDispatchers)
 			{
 				despachador.ErrorHandlers.Add(this);
+				foreach (EndpointDispatcher extremo in despachador.Endpoints)
+				{
+					extremo.AddressFilter = new MatchAllMessageFilter();
+				}
 			}
 		}
 
