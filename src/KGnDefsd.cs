@@ -307,7 +307,11 @@ namespace KGnDefsdBD
 			this.g_valueA = valueA;
 			this.g_valueB = valueB;
 
-			// Any channel that existed before is replaced without being closed.
+			// Any channel that existed before is aborted before it is replaced.
+			if (com != null)
+			{
+				((IClientChannel)com).Abort();
+			}
 			com = new ServiceWrapper<IKGnDefsdWCF>(valueA, valueB).Channel;
 		}
 
