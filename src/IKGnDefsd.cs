@@ -10,7 +10,7 @@ namespace KGnDefsdBD
 	[Guid("0AD7D219-AA69-4E14-B431-73573C234EFE"), ComVisible(true)]
 	public interface IKGnDefsd
 	{
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string servidor, string puerto);
 		int ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
 		int Generic(object pDataIN, out object pDataOUT);
 		DateTime BuscarFechaServidor();

@@ -26,8 +26,8 @@ namespace KGnDefsdBD
 		private Object g_data_in;
 		private Object g_data_out;
 		private String g_Txterror;
-		private string g_valueA;
-		private string g_valueB;
+		private string g_servidor;
+		private string g_puerto;
 
 		/// <summary>
 		/// User-facing text added to timeout and communication errors, so a caller sees an
@@ -291,7 +291,7 @@ namespace KGnDefsdBD
 		/// </summary>
 		private void InicializaServer()
 		{
-			this.Set_Appserver(g_valueA, g_valueB);
+			this.Set_Appserver(g_servidor, g_puerto);
 
 			if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
 			{
@@ -302,17 +302,17 @@ namespace KGnDefsdBD
 		#region METODOS
 
 
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string servidor, string puerto)
 		{
-			this.g_valueA = valueA;
-			this.g_valueB = valueB;
+			this.g_servidor = servidor;
+			this.g_puerto = puerto;
 
 			// Any channel that existed before is aborted before it is replaced.
 			if (com != null)
 			{
 				((IClientChannel)com).Abort();
 			}
-			com = new ServiceWrapper<IKGnDefsdWCF>(valueA, valueB).Channel;
+			com = new ServiceWrapper<IKGnDefsdWCF>(servidor, puerto).Channel;
 		}
 
 		public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
