@@ -322,9 +322,8 @@ namespace KGnDefsdBD
 				// The input is stored before the cast, so even a failed login attempt becomes the
 				// input that a later reconnect will replay.
 				g_data_in = p_data_in;
-				Object[] pInDataIn = (Object[])p_data_in;
 				Object[] pOutDataOut;
-				int pintRespuesta = com.ProgramLogin(pInDataIn, out pOutDataOut, out p_txtError);
+				int pintRespuesta = com.ProgramLogin((Object[])p_data_in, out pOutDataOut, out p_txtError);
 				p_data_out = pOutDataOut;
 				return pintRespuesta;
 			}
@@ -446,9 +445,8 @@ namespace KGnDefsdBD
 			try
 			{
 				Object[] pOutDataOut;
-				Object[] pArrPrograma2 = (Object[])pArrPrograma;
 
-				com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out pOutDataOut);
+				com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pOutDataOut);
 				pDataOUT = pOutDataOut;
 			}
 			catch (FaultException ex)
@@ -473,10 +471,7 @@ namespace KGnDefsdBD
 		{
 			try
 			{
-				Object[] pDataIN2 = (Object[])pDataIN;
-				int pOutDataOut = com.GenerarRMT(pDataIN2);
-
-				return pOutDataOut;
+				return com.GenerarRMT((Object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -500,8 +495,7 @@ namespace KGnDefsdBD
 		{
 			try
 			{
-				Object[] DATA_IN2 = (Object[])pDataIN;
-				com.AsignaEmpresa(DATA_IN2);
+				com.AsignaEmpresa((Object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -525,13 +519,10 @@ namespace KGnDefsdBD
 		public int EjecutarSQL(Object pDataIN, out Object pDataOUT, out string pStError)
 		{
 			Object[] pDataOUT2;
-			Object[] pDataIN2;
 
 			try
 			{
-				pDataIN2 = (Object[])pDataIN;
-
-				int pinResponse = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+				int pinResponse = com.EjecutarSQL((Object[])pDataIN, out pDataOUT2, out pStError);
 				pDataOUT = pDataOUT2;
 
 				return pinResponse;
@@ -542,16 +533,12 @@ namespace KGnDefsdBD
 			}
 			catch (CommunicationException ex )
 			{
-				// Reconnect and retry once. pDataIN is cast again because the original cast result
-				// is not in scope inside the catch block.
+				// Reconnect and retry once.
 				InicializaServer();
 
 				Object[] pDataOUT3;
-				Object[] pDataIN3;
 
-				pDataIN3 = (Object[])pDataIN;
-
-				int pinResponse2 = com.EjecutarSQL(pDataIN3, out pDataOUT3, out pStError);
+				int pinResponse2 = com.EjecutarSQL((Object[])pDataIN, out pDataOUT3, out pStError);
 				pDataOUT = pDataOUT3;
 
 				return pinResponse2;
