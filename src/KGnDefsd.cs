@@ -58,7 +58,7 @@ namespace KGnDefsdBD
 			{
 				throw new COMException(ex.Message);
 			}
-			catch (CommunicationException ex)
+			catch (CommunicationException)
 			{
 				// Reconnect and login run first, so the retry goes over a fresh channel. If the
 				// login fails it throws a COMException carrying the server's error text.
@@ -121,7 +121,7 @@ namespace KGnDefsdBD
 			{
 				throw new COMException(ex.Message);
 			}
-			catch (CommunicationException ex)
+			catch (CommunicationException)
 			{
 				InicializaServer();
 				object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
@@ -531,7 +531,7 @@ namespace KGnDefsdBD
 			{
 				throw new COMException(ex.Message);
 			}
-			catch (CommunicationException ex )
+			catch (CommunicationException)
 			{
 				// Reconnect and retry once.
 				InicializaServer();
