@@ -98,7 +98,7 @@ namespace KGnDefsdBD
 			Object[] pParams;
 			// The contract needs object[]. A scalar is wrapped, so "abc" becomes { "abc" } and
 			// DBNull becomes { "" }.
-			if (Params is Object[] && !(Params is DBNull))
+			if (Params is Object[])
 			{
 				pParams = (Object[])Params;
 			}
