@@ -557,7 +557,7 @@ namespace KGnDefsdBD
 		#endregion
 
 		/// <summary>
-		/// Has no body, and nothing shown subscribes it to the channel.
+		/// Has no body, and nothing subscribes it to the channel.
 		/// </summary>
 		private void OnChannelFaulted(object sender, EventArgs e)
 		{

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace KGnDefsdBD.Tests
 {
-	/// <summary>One test a job of KGnDefsd, against one stand-in shared by the class.</summary>
+	/// <summary>Tests of KGnDefsd's operations, against one stand-in shared by the class.</summary>
 	public class KGnDefsdTests : IClassFixture<Servidor>
 	{
 		private readonly Servidor servidor;

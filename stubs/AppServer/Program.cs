@@ -1,5 +1,5 @@
 // A plain stand-in for the application server, not the real one: it hosts the contract with
-// Mono's ServiceHost and computes each answer from what it received, so KGnDefsd's jobs can run.
+// Mono's ServiceHost and computes each answer from what it received, so KGnDefsd's calls can run.
 // Usage: mono AppServer.exe PORT (runs until it is stopped).
 using KGnDefsdBD.ServiceReference;
 using System;
